@@ -1,0 +1,11 @@
+using TalraRex.Domain;
+using Serializer;
+using System.Windows;
+
+namespace TalraRex
+{
+    public partial class App : Application
+    {
+
+    }
+}
