@@ -19,40 +19,46 @@ namespace Serializer
         {
             // FileMode.Append adds a new serialized graph after any existing ones;
             // DeSerializeObject reads only the first, so later appends are never loaded back.
-            Stream stream = File.Open(filename, FileMode.Append);
-            BinaryFormatter bFormatter = new BinaryFormatter();
-            bFormatter.Serialize(stream, objectToSerialize);
-            stream.Close();
+            using (Stream stream = File.Open(filename, FileMode.Append))
+            {
+                BinaryFormatter bFormatter = new BinaryFormatter();
+                bFormatter.Serialize(stream, objectToSerialize);
+                stream.Close();
+            }
         }
 
         public void SerializeObjectOnNewSingleObject(string filename, object objectToSerialize)
         {
             // FileMode.Create truncates an existing file, so the file holds exactly this one
             // object afterwards.
-            Stream stream = File.Open(filename, FileMode.Create);
-            BinaryFormatter bFormatter = new BinaryFormatter();
-            bFormatter.Serialize(stream, objectToSerialize);
-            stream.Close();
+            using (Stream stream = File.Open(filename, FileMode.Create))
+            {
+                BinaryFormatter bFormatter = new BinaryFormatter();
+                bFormatter.Serialize(stream, objectToSerialize);
+                stream.Close();
+            }
         }
 
         public object DeSerializeObject(string filename, object objectToDeserialize)
         {
-            Stream stream = File.Open(filename, FileMode.Open);
-            BinaryFormatter bFormatter = new BinaryFormatter();
-            // An empty file yields null instead of letting Deserialize throw on a zero-length
-            // stream.
-            if (stream.Length > 0)
+            using (Stream stream = File.Open(filename, FileMode.Open))
             {
-                // The passed-in argument is only overwritten here, never read, so its value does
-                // not affect the result.
-                objectToDeserialize = (object)bFormatter.Deserialize(stream);
+                BinaryFormatter bFormatter = new BinaryFormatter();
+                // An empty file yields null instead of letting Deserialize throw on a zero-length
+                // stream.
+                if (stream.Length > 0)
+                {
+                    // The passed-in argument is only overwritten here, never read, so its value does
+                    // not affect the result.
+                    objectToDeserialize = (object)bFormatter.Deserialize(stream);
+                    stream.Close();
+                    return objectToDeserialize;
+                    
+                }
                 stream.Close();
-                return objectToDeserialize;
                 
+                return null;
             }
-            stream.Close();
-            
-            return null;
         }
     }
 }
