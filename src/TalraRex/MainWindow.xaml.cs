@@ -294,6 +294,10 @@ namespace TalraRex
 
         private void Clear_Click(object sender, RoutedEventArgs e)
         {
+            // Cannot clear the list while a run is going; Cancel it first.
+            if (Cancel.IsEnabled)
+                return;
+
             ocList.Clear();
             Start.IsEnabled = false;
             Pause.IsEnabled = false;
@@ -349,7 +353,8 @@ namespace TalraRex
             if (e.Data.GetDataPresent(DataFormats.FileDrop, false))
             {
                 Delete.IsEnabled = true;
-                Start.IsEnabled = true;
+                // Cancel is enabled only while a run is going; Start stays off until it ends.
+                Start.IsEnabled = !Cancel.IsEnabled;
                 // Every dropped path becomes its own queue entry, and the same path can be added
                 // twice.
                 e.Effects = DragDropEffects.All;
