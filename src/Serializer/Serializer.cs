@@ -50,7 +50,7 @@ namespace Serializer
                 {
                     // The passed-in argument is only overwritten here, never read, so its value does
                     // not affect the result.
-                    objectToDeserialize = (object)bFormatter.Deserialize(stream);
+                    objectToDeserialize = bFormatter.Deserialize(stream);
                     stream.Close();
                     return objectToDeserialize;
                     

@@ -115,7 +115,7 @@ namespace TalraRex
                     }
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
         }
 
         private void MainWindow_Closing(object sender, CancelEventArgs e)
